@@ -1,0 +1,2 @@
+define variable hCredit as handle no-undo.
+RUN bo/SalesOrder/CreditCheck.p PERSISTENT SET hCredit.

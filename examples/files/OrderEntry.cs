@@ -1,0 +1,7 @@
+public class Script
+{
+    public void InitializeCustomCode()
+    {
+        grdOrderLines.Text = "Order lines";
+    }
+}
